@@ -1,0 +1,167 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using Newtonsoft.Json;
+using System.Threading;
+using System.IO;
+
+namespace JsonParse
+{
+    public class JsonParse<T>
+    {
+        private static MemoryStream fileStream = new MemoryStream();
+        private static StreamWriter outerstr = new StreamWriter(fileStream, Encoding.UTF8, 100000000);
+        private static StreamReader inerstr = new StreamReader(fileStream, Encoding.UTF8, true, 100000000);
+        private static int streamPosition = 0;
+        private static int isError = 0;
+
+        private static AutoResetEvent jsonEvent = new AutoResetEvent(true);
+
+        public void JsonPush(string cmd)
+        {
+            Console.WriteLine(cmd);
+
+            jsonEvent.WaitOne();
+            #region 写入文件
+            fileStream.Position = fileStream.Length;
+            outerstr.Write(cmd);
+            outerstr.Flush();
+            #endregion
+            jsonEvent.Set();
+        }
+
+        public IList<T> JsonPop()
+        {
+            jsonEvent.WaitOne();
+
+            #region 解析流文件获取数据
+            IList<T> dataList = new List<T>();
+            fileStream.Position = streamPosition;
+            inerstr = new StreamReader(fileStream, true);
+
+            var reader = new JsonTextReader(inerstr);
+            reader.SupportMultipleContent = true;
+            var lastlinepos = 0;
+            while (true)
+            {
+                try
+                {
+                    if (!reader.Read())
+                    {
+                        break;
+                    }
+                    var serializer = new JsonSerializer();
+                    serializer.DefaultValueHandling = DefaultValueHandling.Ignore;
+                    T mp = serializer.Deserialize<T>(reader);
+                    dataList.Add(mp);
+                    lastlinepos = reader.LinePosition;
+                    //最后偏移时发生异常，回到异常前偏移的位置
+                    isError = 0;
+                }
+                catch (Exception e)
+                {
+
+                    Console.WriteLine(e.Message);
+                   Console.WriteLine("JsonParse error.");
+                    Console.WriteLine(streamPosition + "***" + lastlinepos + "**" + outerstr.BaseStream.Length);
+
+                    try
+                    {
+                        byte[] buf = new byte[1];
+                        Stream s = inerstr.BaseStream;
+                        s.Seek(streamPosition + lastlinepos, SeekOrigin.Begin);
+                        s.Read(buf, 0, 1);
+                        var canreadLen = fileStream.Length - streamPosition;
+
+                        if (buf[0] == '{')
+                        {
+                            if (isError == 10)
+                            {
+                                lastlinepos++;
+                                while (lastlinepos <= canreadLen)
+                                {
+                                    s.Read(buf, 0, 1);
+                                    if (buf[0] == '{')
+                                    {
+                                        isError = 0;
+                                        break;
+                                    }
+                                    lastlinepos++;
+                                }
+                                if(lastlinepos > canreadLen - 5)
+                                {
+                                    break;
+                                }
+                                streamPosition += lastlinepos;
+                                lastlinepos = 0;
+                                fileStream.Position = streamPosition;
+                                inerstr = new StreamReader(fileStream, true);
+                                reader = new JsonTextReader(inerstr);
+                                reader.SupportMultipleContent = true;
+                                continue;
+                            }
+                            else
+                            {
+                                isError++;
+                                break;
+                            }
+                        }
+                        else
+                        {
+                            lastlinepos++;
+                            while (lastlinepos <= canreadLen)
+                            {
+                                s.Read(buf, 0, 1);
+                                if (buf[0] == '{')
+                                {
+                                    isError = 0;
+                                    break;
+                                }
+                                lastlinepos++;
+                            }
+                            if (lastlinepos > canreadLen - 5)
+                            {
+                                break;
+                            }
+                            streamPosition += lastlinepos;
+                            lastlinepos = 0;
+                            fileStream.Position = streamPosition;
+                            inerstr = new StreamReader(fileStream, true);
+                            reader = new JsonTextReader(inerstr);
+                            reader.SupportMultipleContent = true;
+                            continue;
+
+                        }
+
+                    }
+                    catch(Exception)
+                    {
+                        fileStream = new MemoryStream();
+                        outerstr = new StreamWriter(fileStream);
+                        inerstr = new StreamReader(fileStream, true);
+                        break;
+                    }
+                }
+
+            }
+            streamPosition += lastlinepos;
+
+            if (streamPosition > 100000000)
+            {
+                if (streamPosition == fileStream.Length)
+                {
+                    fileStream = new MemoryStream();
+                    outerstr = new StreamWriter(fileStream);
+                    inerstr = new StreamReader(fileStream, true);
+                    streamPosition = 0;
+                }
+            }
+
+            jsonEvent.Set();
+
+            #endregion
+            return dataList;
+        }
+    }
+
+}
