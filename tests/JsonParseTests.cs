@@ -56,5 +56,35 @@ namespace JsonParse.Tests
             parser.JsonPush("junk{\"a\":1}");
             Assert.Equal(new[] { 1 }, Pop(parser));
         }
+
+        [Fact]
+        public void OffsetAfterAnObjectCountsBytesPastNestedObjectsLineBreaksAndNonAsciiText()
+        {
+            var nested = new JsonParse<Item<char>>();
+            nested.JsonPush("{\"a\":1,\"o\":{}}");
+            Assert.Equal(new[] { 1 }, Pop(nested));
+            nested.JsonPush("{\"a\":2}");
+            Assert.Equal(new[] { 2 }, Pop(nested));
+
+            var nonAscii = new JsonParse<Item<float>>();
+            nonAscii.JsonPush("{\"a\":1,\"s\":\"中文中文😀\",\"o\":{\"a\":9}}");
+            Assert.Equal(new[] { 1 }, Pop(nonAscii));
+            nonAscii.JsonPush("{\"a\":2}");
+            Assert.Equal(new[] { 2 }, Pop(nonAscii));
+
+            var lines = new JsonParse<Item<double>>();
+            lines.JsonPush("{\"a\":1}\r\n{\"a\":2}\n");
+            Assert.Equal(new[] { 1, 2 }, Pop(lines));
+            lines.JsonPush("{\"a\":3}\n");
+            Assert.Equal(new[] { 3 }, Pop(lines));
+
+            var noObject = new JsonParse<Item<decimal>>();
+            noObject.JsonPush("xx");
+            Assert.Empty(Pop(noObject));
+            noObject.JsonPush("{\"a\":1}");
+            Assert.Equal(new[] { 1 }, Pop(noObject));
+            noObject.JsonPush("{\"a\":2}");
+            Assert.Equal(new[] { 2 }, Pop(noObject));
+        }
     }
 }

@@ -10,7 +10,7 @@ namespace JsonParse
     public class JsonParse<T>
     {
         private static MemoryStream fileStream = new MemoryStream();
-        private static StreamWriter outerstr = new StreamWriter(fileStream, Encoding.UTF8, 100000000);
+        private static StreamWriter outerstr = new StreamWriter(fileStream, new UTF8Encoding(false), 100000000);
         private static StreamReader inerstr = new StreamReader(fileStream, Encoding.UTF8, true, 100000000);
         private static int streamPosition = 0;
         private static int isError = 0;
@@ -42,6 +42,8 @@ namespace JsonParse
             var reader = new JsonTextReader(inerstr);
             reader.SupportMultipleContent = true;
             var lastlinepos = 0;
+            var lastline = 1;
+            var lastcolumn = 0;
             while (true)
             {
                 try
@@ -54,7 +56,7 @@ namespace JsonParse
                     serializer.DefaultValueHandling = DefaultValueHandling.Ignore;
                     T mp = serializer.Deserialize<T>(reader);
                     dataList.Add(mp);
-                    lastlinepos = reader.LinePosition;
+                    lastlinepos = ReadLength(reader, lastlinepos, ref lastline, ref lastcolumn);
                     //最后偏移时发生异常，回到异常前偏移的位置
                     isError = 0;
                 }
@@ -78,7 +80,7 @@ namespace JsonParse
                             if (isError == 10)
                             {
                                 lastlinepos++;
-                                while (lastlinepos <= canreadLen)
+                                while (lastlinepos < canreadLen)
                                 {
                                     s.Read(buf, 0, 1);
                                     if (buf[0] == '{')
@@ -109,7 +111,7 @@ namespace JsonParse
                         else
                         {
                             lastlinepos++;
-                            while (lastlinepos <= canreadLen)
+                            while (lastlinepos < canreadLen)
                             {
                                 s.Read(buf, 0, 1);
                                 if (buf[0] == '{')
@@ -161,6 +163,37 @@ namespace JsonParse
 
             #endregion
             return dataList;
+        }
+
+        /// <summary>
+        /// 读完一个对象后，从上一个对象之后的偏移 from 走过读取器读过的行和字符，返回从 streamPosition 起读过的字节数
+        /// </summary>
+        private static int ReadLength(JsonTextReader reader, int from, ref int line, ref int column)
+        {
+            if (from == 0)
+            {
+                //读取器从 streamPosition 重新开始
+                line = 1;
+                column = 0;
+            }
+            byte[] buf = fileStream.GetBuffer();
+            int pos = streamPosition + from;
+            int chars = reader.LineNumber == line ? reader.LinePosition - column : reader.LinePosition;
+            for (; line < reader.LineNumber; pos++)
+            {
+                if (buf[pos] == '\n' || (buf[pos] == '\r' && buf[pos + 1] != '\n'))
+                {
+                    line++;
+                }
+            }
+            while (chars > 0)
+            {
+                //UTF-8 的四字节字符在读取器中是两个 char
+                chars -= buf[pos] >= 0xF0 ? 2 : 1;
+                pos += buf[pos] >= 0xF0 ? 4 : buf[pos] >= 0xE0 ? 3 : buf[pos] >= 0xC0 ? 2 : 1;
+            }
+            column = reader.LinePosition;
+            return pos - streamPosition;
         }
     }
 
