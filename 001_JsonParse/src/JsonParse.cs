@@ -141,6 +141,8 @@ namespace JsonParse
                         fileStream = new MemoryStream();
                         outerstr = new StreamWriter(fileStream);
                         inerstr = new StreamReader(fileStream, true);
+                        streamPosition = 0;
+                        lastlinepos = 0;
                         break;
                     }
                 }
@@ -150,13 +152,14 @@ namespace JsonParse
 
             if (streamPosition > 100000000)
             {
-                if (streamPosition == fileStream.Length)
-                {
-                    fileStream = new MemoryStream();
-                    outerstr = new StreamWriter(fileStream);
-                    inerstr = new StreamReader(fileStream, true);
-                    streamPosition = 0;
-                }
+                //未读完的数据搬到新的流
+                var rest = new MemoryStream();
+                fileStream.Position = streamPosition;
+                fileStream.CopyTo(rest);
+                fileStream = rest;
+                outerstr = new StreamWriter(fileStream);
+                inerstr = new StreamReader(fileStream, true);
+                streamPosition = 0;
             }
 
             jsonEvent.Set();
