@@ -13,7 +13,7 @@ namespace JsonParse
         private static StreamWriter outerstr = new StreamWriter(fileStream, new UTF8Encoding(false), 100000000);
         private static StreamReader inerstr = new StreamReader(fileStream, Encoding.UTF8, true, 100000000);
         private static int streamPosition = 0;
-        private static int isError = 0;
+        private static int errorCount = 0;
 
         private static AutoResetEvent jsonEvent = new AutoResetEvent(true);
 
@@ -58,7 +58,7 @@ namespace JsonParse
                     dataList.Add(mp);
                     lastlinepos = ReadLength(reader, lastlinepos, ref lastline, ref lastcolumn);
                     //最后偏移时发生异常，回到异常前偏移的位置
-                    isError = 0;
+                    errorCount = 0;
                 }
                 catch (Exception e)
                 {
@@ -77,7 +77,7 @@ namespace JsonParse
 
                         if (buf[0] == '{')
                         {
-                            if (isError == 10)
+                            if (errorCount == 10)
                             {
                                 lastlinepos++;
                                 while (lastlinepos < canreadLen)
@@ -85,7 +85,7 @@ namespace JsonParse
                                     s.Read(buf, 0, 1);
                                     if (buf[0] == '{')
                                     {
-                                        isError = 0;
+                                        errorCount = 0;
                                         break;
                                     }
                                     lastlinepos++;
@@ -104,7 +104,7 @@ namespace JsonParse
                             }
                             else
                             {
-                                isError++;
+                                errorCount++;
                                 break;
                             }
                         }
@@ -116,7 +116,7 @@ namespace JsonParse
                                 s.Read(buf, 0, 1);
                                 if (buf[0] == '{')
                                 {
-                                    isError = 0;
+                                    errorCount = 0;
                                     break;
                                 }
                                 lastlinepos++;
