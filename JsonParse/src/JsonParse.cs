@@ -54,8 +54,7 @@ namespace JsonParse
                     }
                     var serializer = new JsonSerializer();
                     serializer.DefaultValueHandling = DefaultValueHandling.Ignore;
-                    T mp = serializer.Deserialize<T>(reader);
-                    dataList.Add(mp);
+                    dataList.Add(serializer.Deserialize<T>(reader));
                     lastlinepos = ReadLength(reader, lastlinepos, ref lastline, ref lastcolumn);
                     //最后偏移时发生异常，回到异常前偏移的位置
                     errorCount = 0;
